@@ -92,6 +92,24 @@ namespace Scaner
 	public delegate void IScanerEvents_DataEventEventHandler([In] int EventID);
 
 	/// <summary>
+	/// Source interface of the coclass: the runtime creates IScanerEvents_EventProvider for it
+	/// when a caller subscribes to DataEvent.
+	/// </summary>
+	[ComEventInterface(typeof(IScanerEvents), typeof(IScanerEvents_EventProvider)), ComVisible(false), TypeLibType(TypeLibTypeFlags.FHidden)]
+	public interface IScanerEvents_Event
+	{
+		event IScanerEvents_DataEventEventHandler DataEvent;
+	}
+
+	/// <summary>
+	/// Coclass interface: callers write new Scaner45() and get Scaner45Class.
+	/// </summary>
+	[ComImport, Guid("8EE25383-3155-493A-BEA0-3FA7D75B17CD"), CoClass(typeof(Scaner45Class))]
+	public interface Scaner45 : IScaner54, IScanerEvents_Event
+	{
+	}
+
+	/// <summary>
 	/// Sink object handed to the connection point; ClassInterface None exposes only IScanerEvents
 	/// to COM.
 	/// </summary>
@@ -157,6 +175,7 @@ namespace Scaner
 	    [DispId(42)]
 		[MethodImpl(MethodImplOptions.InternalCall, MethodCodeType = MethodCodeType.Runtime)]
 		public extern virtual int SendEvent([MarshalAs(UnmanagedType.BStr), In] string AData);
+		public virtual extern event IScanerEvents_DataEventEventHandler DataEvent;
 	}
 
 }
