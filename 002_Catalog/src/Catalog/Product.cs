@@ -443,7 +443,7 @@ namespace Catalog
                         Escape(barcode.Substring(0, 255)) + "%'";
             else
                 cmd.CommandText = "SELECT " + fields + " FROM barcodes INNER JOIN products ON products.ID=barcodes.ProductID WHERE barcodes.BarCode LIKE '" +
-                        Escape(barcode) + "%'";
+                        Escape(barcode) + "'";
             try
             {
                 IDataReader reader = cmd.ExecuteReader();

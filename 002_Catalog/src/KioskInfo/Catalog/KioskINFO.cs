@@ -353,6 +353,42 @@ namespace KioskInfo.Catalog
     }
 
     /// <summary>
+    /// Коллекция свойств товара
+    /// </summary>
+    [ComVisible(true)]
+    public class ProductPropertiesCollection
+    {
+        private PropertyValue[] values;
+
+        /// <summary>
+        /// Кол-во
+        /// </summary>
+        public int Length;
+
+        /// <summary>
+        /// Создает экземпляр коллекции свойств товара
+        /// </summary>
+        /// <param name="ProductID">ID товара</param>
+        public ProductPropertiesCollection(int ProductID)
+        {
+            values = KioskCatalog.Instance.productProperties.GetAll(ProductID);
+            Length = values.Length;
+        }
+
+        /// <summary>
+        /// Возвращает свойство по индексу
+        /// </summary>
+        /// <param name="index">Индекс</param>
+        /// <returns>Свойство</returns>
+        public PropertyValue Get(int index)
+        {
+            if (index < Length && index > -1)
+                return values[index];
+            return null;
+        }
+    }
+
+    /// <summary>
     /// Информация о каталоге
     /// </summary>
     [ComVisible(true)]
@@ -383,35 +419,35 @@ namespace KioskInfo.Catalog
         /// </summary>
         private int right;
 
-        [DBField("CatalogName")]
+        [DBFieldAttribute("CatalogName")]
         public string Name
         {
             get { return name; }
             set { name = value; }
         }
 
-        [PrimaryKey, DBField("id")]
+        [PrimaryKeyAttribute, DBFieldAttribute("id")]
         public int ID
         {
             get { return id; }
             set { id = value; }
         }
 
-        [DBField("l"), LevelField]
+        [DBFieldAttribute("l"), LevelFieldAttribute]
         public int Level
         {
             get { return level; }
             set { level = value; }
         }
 
-        [LeftField, DBField("l_id")]
+        [LeftFieldAttribute, DBFieldAttribute("l_id")]
         public int Left
         {
             get { return left; }
             set { left = value; }
         }
 
-        [RightField, DBField("r_id")]
+        [RightFieldAttribute, DBFieldAttribute("r_id")]
         public int Right
         {
             get { return right; }
@@ -490,7 +526,7 @@ namespace KioskInfo.Catalog
         /// <summary>
         /// ID
         /// </summary>
-        [DBField("ID"), PrimaryKey]
+        [DBFieldAttribute("ID"), PrimaryKeyAttribute]
         public int ID 
         {
             get { return id; }
@@ -500,7 +536,7 @@ namespace KioskInfo.Catalog
         /// <summary>
         /// ID каталога
         /// </summary>
-        [DBField("CatalogID"), ForeignKey]
+        [DBFieldAttribute("CatalogID"), ForeignKeyAttribute]
         public int CatalogID
         {
             get { return catalogID; }
@@ -510,7 +546,7 @@ namespace KioskInfo.Catalog
         /// <summary>
         /// Короткое название
         /// </summary>
-        [DBField("ShortName")]
+        [DBFieldAttribute("ShortName")]
         public string ShortName
         {
             get { return shortName; }
@@ -520,7 +556,7 @@ namespace KioskInfo.Catalog
         /// <summary>
         /// Полное название
         /// </summary>
-        [DBField("LongName")]
+        [DBFieldAttribute("LongName")]
         public string LongName
         {
             get { return longName; }
@@ -530,7 +566,7 @@ namespace KioskInfo.Catalog
         /// <summary>
         /// Цена
         /// </summary>
-        [DBField("Price")]
+        [DBFieldAttribute("Price")]
         public double Price
         {
             get { return price; }
@@ -540,7 +576,7 @@ namespace KioskInfo.Catalog
         /// <summary>
         /// Валюта
         /// </summary>
-        [DBField("сurr1")]
+        [DBFieldAttribute("сurr1")]
         public string Currency
         {
             get { return currency; }
@@ -550,7 +586,7 @@ namespace KioskInfo.Catalog
         /// <summary>
         /// Единица измерения
         /// </summary>
-        [DBField("Measure")]
+        [DBFieldAttribute("Measure")]
         public byte Measure
         {
             get { return measure; }
@@ -560,7 +596,7 @@ namespace KioskInfo.Catalog
         /// <summary>
         /// Путь к файлу с описанием
         /// </summary>
-        [DBField("DescFile")]
+        [DBFieldAttribute("DescFile")]
         public string DescFile
         {
             get { return descFile; }
@@ -570,7 +606,7 @@ namespace KioskInfo.Catalog
         /// <summary>
         /// Описание
         /// </summary>
-        [DBField("Description")]
+        [DBFieldAttribute("Description")]
         public string Description
         {
             get { return description; }
@@ -580,7 +616,7 @@ namespace KioskInfo.Catalog
         /// <summary>
         /// Имя файла с картинкой
         /// </summary>
-        [DBField("Img")]
+        [DBFieldAttribute("Img")]
         public string Img
         {
             get { return img; }
