@@ -175,6 +175,7 @@ namespace Scaner
 	    [DispId(42)]
 		[MethodImpl(MethodImplOptions.InternalCall, MethodCodeType = MethodCodeType.Runtime)]
 		public extern virtual int SendEvent([MarshalAs(UnmanagedType.BStr), In] string AData);
+		[method: MethodImpl(MethodImplOptions.InternalCall, MethodCodeType = MethodCodeType.Runtime)]
 		public virtual extern event IScanerEvents_DataEventEventHandler DataEvent;
 	}
 
