@@ -80,7 +80,7 @@ namespace NestedSet
         /// </summary>
         public Node<TNodeInfo> GetRoot()
         {
-            return First("WHERE " + FieldsNameList[LevelIndex] + "=?", 0);
+            return ExecSQL("WHERE " + FieldsNameList[LevelIndex] + "=?", 0);
         }
 
         /// <summary>
@@ -88,23 +88,16 @@ namespace NestedSet
         /// </summary>
         public Node<TNodeInfo> PickupNode(int id)
         {
-            return First("WHERE " + PKField + "=?", id);
+            return ExecSQL("WHERE " + PKField + "=?", id);
         }
 
         /// <summary>
         /// Возвращает первый узел, отвечающий условию, или null
         /// </summary>
-        public Node<TNodeInfo> ExecSQL(string where)
+        public Node<TNodeInfo> ExecSQL(string where, params object[] values)
         {
-            return First(where);
-        }
-
-        /// <summary>
-        /// Возвращает не более count узлов, отвечающих условию
-        /// </summary>
-        public Node<TNodeInfo>[] ExecSQL2(int count, string where)
-        {
-            return Select(count, where);
+            Node<TNodeInfo>[] nodes = ExecSQL2(1, where, values);
+            return nodes.Length > 0 ? nodes[0] : null;
         }
 
         /// <summary>
@@ -123,16 +116,10 @@ namespace NestedSet
             }
         }
 
-        private Node<TNodeInfo> First(string where, params object[] values)
-        {
-            Node<TNodeInfo>[] nodes = Select(1, where, values);
-            return nodes.Length > 0 ? nodes[0] : null;
-        }
-
         /// <summary>
-        /// Выбирает узлы; значения передаются параметрами
+        /// Возвращает не более count узлов, отвечающих условию; значения передаются параметрами
         /// </summary>
-        private Node<TNodeInfo>[] Select(int count, string where, params object[] values)
+        public Node<TNodeInfo>[] ExecSQL2(int count, string where, params object[] values)
         {
             List<Node<TNodeInfo>> nodes = new List<Node<TNodeInfo>>();
             Command.Parameters.Clear();
