@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using Catalog;
 using KioskInfo.Catalog;
 using NestedSet;
@@ -7,8 +8,13 @@ using Xunit;
 public class CatalogTests : IDisposable
 {
     private readonly Kiosk kiosk = new Kiosk();
+    private readonly CultureInfo culture = CultureInfo.CurrentCulture;
 
-    public void Dispose() { kiosk.Dispose(); }
+    public void Dispose()
+    {
+        CultureInfo.CurrentCulture = culture;
+        kiosk.Dispose();
+    }
 
     private static string[] Names(CatalogCollection catalogs)
     {
@@ -30,6 +36,8 @@ public class CatalogTests : IDisposable
     public void TreeIsReadInNameOrderEditedAndDeletedWithItsSubtree()
     {
         Node<CatalogInfo> root = kiosk.Catalog.set.GetRoot();
+        // a failed insert is rolled back, so the next one starts its own transaction
+        Assert.Throws<NullReferenceException>(() => kiosk.AddChild(root, null));
         Node<CatalogInfo> food = kiosk.AddChild(root, "Продукты");
         Node<CatalogInfo> drinks = kiosk.AddChild(root, "Напитки");
         Node<CatalogInfo> tea = kiosk.AddChild(drinks, "Чай");
@@ -65,6 +73,7 @@ public class CatalogTests : IDisposable
     [Fact]
     public void ProductsAreStoredAndListedBySortFieldAndOrder()
     {
+        CultureInfo.CurrentCulture = new CultureInfo("ru-RU");
         KioskCatalog catalog = kiosk.Catalog;
         int catalogID = kiosk.AddChild(catalog.set.GetRoot(), "Продукты").Info.ID;
         ProductInfo milk = kiosk.AddProduct(catalogID, "Молоко", 50);
@@ -104,12 +113,16 @@ public class CatalogTests : IDisposable
         Assert.Equal(1, byBarcode.Length);
         Assert.Equal(tea.ID, byBarcode.Get(0).ID);
         Assert.Equal(0, kiosk.Catalog.Find("4600", 1).Length);
+        int found = 5;
+        Assert.Empty(kiosk.Catalog.product.FindByBarcode("4600", ref found));
+        Assert.Equal(0, found);
         Assert.Equal(0, kiosk.Catalog.Find("Кофе", 2).Length);
     }
 
     [Fact]
     public void PropertiesAreStoredByTypeAndUpdatedByID()
     {
+        CultureInfo.CurrentCulture = new CultureInfo("ru-RU");
         kiosk.Exec("INSERT INTO properties(ID, name, type, measure) VALUES(?, ?, ?, ?)", 1, "Цвет", 0, "");
         kiosk.Exec("INSERT INTO properties(ID, name, type, measure) VALUES(?, ?, ?, ?)", 2, "Вес", 1, "г");
         kiosk.Exec("INSERT INTO properties(ID, name, type, measure) VALUES(?, ?, ?, ?)", 3, "Жирность", 2, "%");

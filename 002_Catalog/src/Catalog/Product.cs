@@ -130,7 +130,7 @@ namespace Catalog
                 propList[pkIndex].SetValue(info, newID, null);
                 trn.Commit();
             }
-            catch (DbException e)
+            catch (Exception e)
             {
                 try
                 {
@@ -462,8 +462,8 @@ namespace Catalog
                             propList[indexArray[j]].SetValue(infoList[i], reader[j], null);
                     }
                     i ++;
-                    cnt = i;
                 }
+                cnt = i;
                 reader.Close();
             }
             catch (DbException e)
@@ -478,7 +478,7 @@ namespace Catalog
         /// </summary>
         private static string Escape(object value)
         {
-            return value == null ? string.Empty : value.ToString().Replace("'", "''");
+            return value == null ? string.Empty : Convert.ToString(value, System.Globalization.CultureInfo.InvariantCulture).Replace("'", "''");
         }
 	
         private IDbCommand cmd;

@@ -94,7 +94,7 @@ namespace Catalog
                         }
                     }
                     catch (InvalidCastException e)
-                    { throw e; }
+                    { reader.Close(); throw e; }
                 }
                 // закрываем читатель данных
                 reader.Close();
@@ -154,7 +154,7 @@ namespace Catalog
 				case 2: dataType = "[float]"; break;
 			}
 			// определяем добавляемый параметр
-			string data = value.Value.ToString();
+			string data = Convert.ToString(value.Value, System.Globalization.CultureInfo.InvariantCulture);
 			// ограничение по размеру
 			data = (data.Length > 255) ? data.Substring(0, 255) : data;
 			// экранируем апострофы

@@ -205,17 +205,17 @@ namespace NestedSet
                     }
                 reader.Close();
                 
-                // The two key shifts and the insert are committed together; on a database error
-                // all of them are rolled back and the error is thrown again.
+                // The two key shifts and the insert are committed together; on any error all of
+                // them are rolled back and the error is thrown again.
                 transaction.Commit();
             }
-            catch (DbException e)
+            catch (Exception e)
             {
                 set.Command.Parameters.Clear();
                 try
                 {
-                    // A failing rollback is ignored so the original database error is the one that
-                    // reaches the caller.
+                    // A failing rollback is ignored so the original error is the one that reaches
+                    // the caller.
                     transaction.Rollback();
                 }
                 catch { }
