@@ -14,6 +14,8 @@ public class SettingsTests : IDisposable
     [Fact]
     public void ConfigIsReadFromFileResolvesPathsAndRefusesAMissingDatabase()
     {
+        Config.Reload();
+        Assert.Equal("Киоск №1", Config.GetClone().InstanceName);
         Assert.Equal("Киоск №1", Config.Instance.InstanceName);
         Assert.Equal(Path.Combine(kiosk.Dir, "orders") + "/", Config.GetAbsolutePath(Config.Instance.OrderXMLDir));
         Assert.Equal("/tmp/x", Config.GetAbsolutePath("/tmp/x"));

@@ -95,8 +95,10 @@ public class Config{
 	/// Reload config from file.
 	/// </summary>
 	public static void Reload(){
-		// The next Instance read rereads the file; clearing happens outside the lock.
-		instance = null;
+		// The next Instance read rereads the file.
+		lock(lockFlag){
+			instance = null;
+		}
 	}
 	
 
@@ -119,7 +121,7 @@ public class Config{
 	public static Config GetClone(){
 		// Shallow copy; all fields are strings, so edits to the clone do not touch the current
 		// config.
-		return (Config)instance.MemberwiseClone();
+		return (Config)Instance.MemberwiseClone();
 	}
 	
 	/// <summary>
