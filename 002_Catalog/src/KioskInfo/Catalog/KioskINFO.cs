@@ -118,6 +118,7 @@ namespace KioskInfo.Catalog
                 }
                 size.Width = image.Size.Width;
                 size.Height = image.Size.Height;
+                image.Dispose();
             }
             catch (FileNotFoundException)
             {
